@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+namespace XBMCRemote7.LongListHelpers
+{
+    public class MediaItemsByLabel<T> : List<MediaItemsInGroup<T>> where T : XBMCJsonRpcAsync.Media.MediaItem
+    {
+        private const string Groups = "#abcdefghijklmnopqrstuvwxyz";
+
+        public MediaItemsByLabel(IEnumerable<T> allMediaItems)
+        {
+            var allMovieList = new List<T>(allMediaItems);
+            allMovieList.Sort(XBMCJsonRpcAsync.Media.MediaItem.CompareByLabel);
+            var groupDictionary = new Dictionary<string, MediaItemsInGroup<T>>();
+
+            MediaItemsInGroup<T> itemsInGroup;
+            foreach (var groupChar in Groups)
+            {
+                itemsInGroup = new MediaItemsInGroup<T>(groupChar.ToString());
+                Add(itemsInGroup);
+                groupDictionary[groupChar.ToString()] = itemsInGroup;
+            }
+
+            foreach (var movie in allMovieList)
+            {
+                groupDictionary[XBMCJsonRpcAsync.Media.MediaItem.GetLabelKey(movie)].Add(movie);
+            }
+        }
+
+    }
+}

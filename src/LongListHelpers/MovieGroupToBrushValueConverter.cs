@@ -1,0 +1,11 @@
+using System.IO.IsolatedStorage;
+using System.Windows;
+using System.Windows.Data;
+using XBMCRemote7.Utilities;
+
+namespace XBMCRemote7.LongListHelpers
+{
+    public partial class MovieGroupToBrushValueConverter : IValueConverter
+    {
+    }
+}
