@@ -1,0 +1,178 @@
+// Stand-in for Silverlight's dispatcher and the phone's page navigation (System.Windows.Threading, .Navigation).
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Microsoft.Phone.Controls;
+
+namespace System.Windows.Threading
+{
+    // the one UI thread: queued work runs on whichever thread the device lets it run on
+    public class Dispatcher
+    {
+        private readonly object _mutex = new object();
+        private readonly Queue<Action> _queue = new Queue<Action>();
+        internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
+
+        // told of each exception that the app's work leaves unhandled (set by the phone host)
+        internal Action<Exception> Unhandled = exception => { throw exception; };
+
+        public void BeginInvoke(Action a)
+        {
+            lock (_mutex)
+            {
+                _queue.Enqueue(a);
+                Monitor.PulseAll(_mutex);
+            }
+        }
+
+        // runs the queued work until none has come for the quiet time; timers tick until timersUntil
+        internal void Run(TimeSpan quiet, DateTime timersUntil)
+        {
+            var lastWork = DateTime.UtcNow;
+            while (true)
+            {
+                Action next;
+                lock (_mutex)
+                {
+                    var now = DateTime.UtcNow;
+                    if (now < timersUntil)
+                    {
+                        foreach (var timer in Timers.FindAll(timer => timer.Due <= now))
+                        {
+                            timer.Due = now + timer.Interval;
+                            _queue.Enqueue(timer.RaiseTick);
+                        }
+                    }
+                    if (_queue.Count == 0)
+                    {
+                        if (now >= timersUntil && now - lastWork >= quiet)
+                        {
+                            return;
+                        }
+                        Monitor.Wait(_mutex, 20);
+                        continue;
+                    }
+                    next = _queue.Dequeue();
+                }
+                try
+                {
+                    next();
+                }
+                catch (Exception exception)
+                {
+                    if (Application.Current == null || !Application.Current.RaiseUnhandledException(exception))
+                    {
+                        Unhandled(exception);
+                    }
+                }
+                lastWork = DateTime.UtcNow;
+            }
+        }
+    }
+
+    public class DispatcherTimer
+    {
+        internal DateTime Due;
+
+        public TimeSpan Interval { get; set; }
+
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+            var timers = Deployment.Current.Dispatcher.Timers;
+            Due = DateTime.UtcNow + Interval;
+            if (!timers.Contains(this))
+            {
+                timers.Add(this);
+            }
+        }
+
+        public void Stop()
+        {
+            Deployment.Current.Dispatcher.Timers.Remove(this);
+        }
+
+        internal void RaiseTick()
+        {
+            if (Tick != null)
+            {
+                Tick(this, EventArgs.Empty);
+            }
+        }
+    }
+}
+
+namespace System.Windows.Navigation
+{
+    public class NavigationEventArgs : EventArgs
+    {
+        public NavigationEventArgs(Uri uri, object content)
+        {
+            Uri = uri;
+            Content = content;
+        }
+
+        public Uri Uri { get; private set; }
+        public object Content { get; private set; }
+    }
+
+    public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
+
+    public class NavigationFailedEventArgs : EventArgs
+    {
+        public NavigationFailedEventArgs(Uri uri, Exception exception)
+        {
+            Uri = uri;
+            Exception = exception;
+        }
+
+        public Uri Uri { get; private set; }
+        public Exception Exception { get; private set; }
+        public bool Handled { get; set; }
+    }
+
+    public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
+
+    public class NavigationContext
+    {
+        public NavigationContext(IDictionary<string, string> queryString)
+        {
+            QueryString = queryString;
+        }
+
+        public IDictionary<string, string> QueryString { get; private set; }
+    }
+
+    // a frame's navigation: queued on the dispatcher as on the phone
+    public class NavigationService
+    {
+        private readonly PhoneApplicationFrame _frame;
+
+        internal NavigationService(PhoneApplicationFrame frame)
+        {
+            _frame = frame;
+        }
+
+        public Uri CurrentSource
+        {
+            get { return _frame.CurrentSource; }
+        }
+
+        public bool CanGoBack
+        {
+            get { return _frame.CanGoBack; }
+        }
+
+        public bool Navigate(Uri source)
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() => _frame.Load(source));
+            return true;
+        }
+
+        public void GoBack()
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(_frame.Return);
+        }
+    }
+}
