@@ -53,7 +53,7 @@ namespace XBMCRemote7.Utilities
             }
         }
 
-        public static void SaveFile(object file, string destinationPath)
+        public static void SaveFile<T>(T file, string destinationPath)
         {
             using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {

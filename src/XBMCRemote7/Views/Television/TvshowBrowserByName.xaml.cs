@@ -18,7 +18,7 @@ namespace XBMCRemote7.Views.Television
         {
             InitializeComponent();
             ApplicationLifeCycleUtils.RegisterLifeCycle();
-            if (ThemeUtils.GetCurrentTheme() == CurrentTheme.Black)
+            if (ThemeUtils.GetCurrentTheme() == Theme.Dark)
             {
                 ImageTelevision.Source = new BitmapImage(new Uri("/XBMCRemote7;component/Images/TV_Black.png", UriKind.Relative));
             }

@@ -27,7 +27,7 @@ namespace XBMCRemote7.Views.Setup
             ApplicationLifeCycleUtils.OnNavigatedTo();
 
             //Select the appropriate theme.
-            if (ThemeUtils.GetCurrentTheme() == CurrentTheme.Black)
+            if (ThemeUtils.GetCurrentTheme() == Theme.Dark)
             {
                 ImageCache.Source = new BitmapImage(new Uri("/XBMCRemote7;component/Images/Cache_Black.png", UriKind.Relative));
             }
