@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's dispatcher and the phone's page navigation (System.Windows.Threading, .Navigation).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using Microsoft.Phone.Controls;
 
@@ -25,7 +26,12 @@ namespace System.Windows.Threading
             }
         }
 
-        // runs the queued work until none has come for the quiet time; timers tick until timersUntil
+        public Dispatcher()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new NetworkActivity());
+        }
+
+        // runs the queued work until none has come, nor any HTTP request is out, for the quiet time; timers tick until timersUntil
         internal void Run(TimeSpan quiet, DateTime timersUntil)
         {
             var lastWork = DateTime.UtcNow;
@@ -42,6 +48,10 @@ namespace System.Windows.Threading
                             timer.Due = now + timer.Interval;
                             _queue.Enqueue(timer.RaiseTick);
                         }
+                    }
+                    if (NetworkActivity.Requests > 0)
+                    {
+                        lastWork = now;
                     }
                     if (_queue.Count == 0)
                     {
@@ -67,6 +77,40 @@ namespace System.Windows.Threading
                 }
                 lastWork = DateTime.UtcNow;
             }
+        }
+    }
+
+    // counts the app's HTTP requests that have not been answered yet
+    internal class NetworkActivity : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        public static int Requests;
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+            {
+                listener.Subscribe(this);
+            }
+        }
+
+        public void OnNext(KeyValuePair<string, object> value)
+        {
+            if (value.Key == "System.Net.Http.Request")
+            {
+                Interlocked.Increment(ref Requests);
+            }
+            else if (value.Key == "System.Net.Http.Response")
+            {
+                Interlocked.Decrement(ref Requests);
+            }
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
         }
     }
 

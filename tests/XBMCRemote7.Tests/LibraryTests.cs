@@ -20,7 +20,7 @@ namespace XBMCRemote7.Tests
 {
     public class LibraryTests : IDisposable
     {
-        private static readonly string LibraryPath = FindLibrary();
+        private static readonly string LibraryPath = PhoneTest.LibraryPath;
         private readonly XbmcServer _server;
         private readonly XboxMediaCenter _xbmc;
 
@@ -34,16 +34,6 @@ namespace XBMCRemote7.Tests
         public void Dispose()
         {
             _server.Dispose();
-        }
-
-        private static string FindLibrary()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "XBMCRemote7.sln")))
-            {
-                dir = dir.Parent;
-            }
-            return Path.Combine(dir.FullName, "stubs", "XbmcServer", "library.json");
         }
 
         // calls the library and waits for its callback
