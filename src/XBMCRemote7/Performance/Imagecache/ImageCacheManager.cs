@@ -96,7 +96,7 @@ namespace XBMCRemote7.Performance.Cache
                     _imageCache.Clear();
                     using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                     {
-                        foreach (var file in store.GetFileNames(ImageCacheFolderPath + "*"))
+                        foreach (var file in store.GetFileNames(ImageCacheFolderPath.TrimStart('/') + "*"))
                         {
                             store.DeleteFile(ImageCacheFolderPath + file);
                         }

@@ -105,7 +105,7 @@ namespace XBMCRemote7.Views.Configuration
                 {
                     if (MessageBox.Show(string.Format("Would you like to connect to Xbox Media Center {0}?", xbmcConnection.Name), "Change Connection", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
-                        CurrentXbmc.XboxMediaCenter = new XboxMediaCenter(xbmcConnection.IpAddress, xbmcConnection.Port, xbmcConnection.Name, xbmcConnection.Password);
+                        CurrentXbmc.XboxMediaCenter = new XboxMediaCenter(xbmcConnection.IpAddress, xbmcConnection.Port, xbmcConnection.Username, xbmcConnection.Password);
                     }
                 }
             }
@@ -126,7 +126,7 @@ namespace XBMCRemote7.Views.Configuration
                             PersistentDataStorage.SaveFile<List<XbmcConnection>>( XbmcConnections, "connections.dat" );
                         }
 
-                        CurrentXbmc.XboxMediaCenter = new XboxMediaCenter(selectedConnection.IpAddress, selectedConnection.Port, selectedConnection.Name, selectedConnection.Password);
+                        CurrentXbmc.XboxMediaCenter = new XboxMediaCenter(selectedConnection.IpAddress, selectedConnection.Port, selectedConnection.Username, selectedConnection.Password);
                         NavigationService.Navigate(new Uri("/Views/Setup/CacheView.xaml", UriKind.Relative));
                     }
                 }
