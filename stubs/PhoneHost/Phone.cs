@@ -168,7 +168,7 @@ namespace PhoneHost
         {
             Run(() =>
             {
-                Page.RaiseNavigatedFrom(new NavigationEventArgs(null, null));
+                Page.RaiseNavigatedFrom(new NavigationEventArgs(App.RootFrame.CurrentSource));
                 PhoneApplicationService.Current.RaiseDeactivated();
             });
         }
@@ -178,7 +178,7 @@ namespace PhoneHost
             Run(() =>
             {
                 PhoneApplicationService.Current.RaiseActivated();
-                Page.RaiseNavigatedTo(new NavigationEventArgs(App.RootFrame.CurrentSource, Page));
+                Page.RaiseNavigatedTo(new NavigationEventArgs(App.RootFrame.CurrentSource));
             });
         }
 

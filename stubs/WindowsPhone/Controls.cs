@@ -104,11 +104,6 @@ namespace System.Windows.Controls
 
         public Brush Background { get; set; }
 
-        public List<UIElement> Children
-        {
-            get { return _children; }
-        }
-
         void IAddChild.AddChild(object child)
         {
             _children.Add((UIElement)child);
@@ -234,7 +229,7 @@ namespace System.Windows.Controls
         internal XElement Content;
         internal object Root;
 
-        public DependencyObject LoadContent()
+        internal DependencyObject LoadContent()
         {
             return (DependencyObject)XamlLoader.CreateTemplateContent(this);
         }

@@ -151,14 +151,12 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, object content)
+        public NavigationEventArgs(Uri uri)
         {
             Uri = uri;
-            Content = content;
         }
 
         public Uri Uri { get; private set; }
-        public object Content { get; private set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
@@ -173,7 +171,6 @@ namespace System.Windows.Navigation
 
         public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
@@ -201,11 +198,6 @@ namespace System.Windows.Navigation
         public Uri CurrentSource
         {
             get { return _frame.CurrentSource; }
-        }
-
-        public bool CanGoBack
-        {
-            get { return _frame.CanGoBack; }
         }
 
         public bool Navigate(Uri source)

@@ -17,11 +17,6 @@ namespace Microsoft.Phone.Controls.Primitives
     {
         private readonly List<object> _items = new List<object>();
 
-        public IList Items
-        {
-            get { return _items; }
-        }
-
         void IAddChild.AddChild(object child)
         {
             _items.Add(child);
@@ -123,7 +118,7 @@ namespace Microsoft.Phone.Controls
             var current = Content as PhoneApplicationPage;
             if (current != null)
             {
-                current.RaiseNavigatedFrom(new NavigationEventArgs(source, page));
+                current.RaiseNavigatedFrom(new NavigationEventArgs(source));
                 _backStack.Push(new KeyValuePair<Uri, PhoneApplicationPage>(CurrentSource, current));
             }
             Show(source, page);
@@ -133,7 +128,7 @@ namespace Microsoft.Phone.Controls
         internal void Return()
         {
             var previous = _backStack.Pop();
-            ((PhoneApplicationPage)Content).RaiseNavigatedFrom(new NavigationEventArgs(previous.Key, previous.Value));
+            ((PhoneApplicationPage)Content).RaiseNavigatedFrom(new NavigationEventArgs(previous.Key));
             Show(previous.Key, previous.Value);
         }
 
@@ -142,7 +137,7 @@ namespace Microsoft.Phone.Controls
             CurrentSource = source;
             Content = page;
             page.NavigationService = _navigationService;
-            var args = new NavigationEventArgs(source, page);
+            var args = new NavigationEventArgs(source);
             if (Navigated != null)
             {
                 Navigated(this, args);
@@ -168,7 +163,6 @@ namespace Microsoft.Phone.Controls
 
     public class Pivot : TemplatedItemsControl<PivotItem>
     {
-        public object Title { get; set; }
     }
 
     public class PivotItem : ContentControl
@@ -320,12 +314,8 @@ namespace Microsoft.Phone.Tasks
 
 namespace Microsoft.Phone.Marketplace
 {
+    // the app store's licence: nothing on this machine marks the app as bought
     public class LicenseInformation
     {
-        // the app store's answer: this app is not paid for
-        public bool IsTrial()
-        {
-            return true;
-        }
     }
 }

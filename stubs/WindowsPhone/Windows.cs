@@ -23,7 +23,6 @@ namespace System.Windows
 
     public enum MessageBoxResult
     {
-        None,
         OK,
         Cancel
     }

@@ -1,7 +1,6 @@
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows.Media.Imaging;
-using Microsoft.Phone.Marketplace;
 using XBMCRemote7.Performance.Cache;
 using XBMCRemote7.Utilities;
 using Xunit;
@@ -20,7 +19,6 @@ namespace XBMCRemote7.Tests
             Assert.Equal("/Views/HomePage.xaml", Address);
             Assert.StartsWith("Trial Mode: XBMC Remote7 is running in trial mode.", Phone.Shown[0]);
             Assert.StartsWith("marketplace", Phone.Shown[1]);
-            Assert.True(new LicenseInformation().IsTrial());
             Assert.True(PersistentDataStorage.LoadSetting<bool>("IsTrial"));
         }
 
