@@ -1,7 +1,6 @@
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows.Media.Imaging;
-using XBMCRemote7.Performance.Cache;
 using XBMCRemote7.Utilities;
 using Xunit;
 

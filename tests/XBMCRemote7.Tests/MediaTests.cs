@@ -1,5 +1,4 @@
 using System.Linq;
-using Microsoft.Phone.Shell;
 using Xunit;
 
 namespace XBMCRemote7.Tests

@@ -33,8 +33,6 @@ namespace XBMCJsonRpcAsync.Data
     public class PlaylistItem
     {
         public string Label { get; set; }
-        public string Thumbnail { get; set; }
-        public string Fanart { get; set; }
     }
 
     public class PlayedTime
