@@ -147,6 +147,27 @@ namespace XBMCRemote7.Tests
             Assert.Equal("Unable to connect to Xbox Media Center at 127.0.0.1:" + Xbmc.Port + ". Please check your settings and try again.", Phone.Shown.Last());
             Assert.Equal("/Views/Configuration/ConnectionsView.xaml", Address);
             Assert.False(SavedConnections.Single().FirstTimeCacheComplete);
+
+            // XBMC answers the ping then goes away: caching gets no lists, still ends, and Home finds XBMC back
+            Xbmc.Start(Xbmc.Port);
+            var answer = Phone.Answer;
+            Phone.Answer = (text, button) =>
+            {
+                if (text.StartsWith("We're now going"))
+                {
+                    Xbmc.Stop();
+                }
+                if (text.StartsWith("Fantastic"))
+                {
+                    Xbmc.Start(Xbmc.Port);
+                }
+                return answer(text, button);
+            };
+            OkTo("recache");
+            Phone.Select("ListBoxConnections", "den");
+            Phone.Tap("recache");
+            Assert.Equal("/Views/HomePage.xaml", Address);
+            Assert.Contains("connected", Lines);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using XBMCJsonRpcAsync;
 using Xunit;
 
 namespace XBMCRemote7.Tests
@@ -31,7 +32,7 @@ namespace XBMCRemote7.Tests
             Assert.Equal(new[] { "So What", "Freddie Freeloader", "Blue in Green" }, Xbmc.PlaylistLabels);
 
             Phone.Select("LongListSelectorArtists", "Daft Punk");
-            Assert.Equal("/Views/Music/MusicView.xaml?artistId=1&artistLabel=Daft Punk", Address);
+            Assert.Equal("/Views/Music/MusicView.xaml?artistId=1&artistLabel=Daft%20Punk", Address);
             Assert.Equal(new[] { "  Discovery", "  Homework" }, Lines.Where(line => line.StartsWith("  ")));
             Phone.Select("ListBoxAlbums", "Homework");
             Assert.Equal(new[] { "  Discovery", "> Homework", "  Da Funk", "  Revolution 909" }, Lines.Where(line => line.StartsWith("  ") || line.StartsWith("> ")));
@@ -97,6 +98,11 @@ namespace XBMCRemote7.Tests
             Assert.Equal(0, Xbmc.CurrentIndex);
             Phone.Tap("stop");
             Assert.False(Xbmc.Playing);
+
+            // a movie started elsewhere leaves the audio playlist that the page follows empty
+            new XboxMediaCenter("127.0.0.1", Xbmc.Port, "", "").Control.PlayMovie(4, null);
+            Phone.Wait(1.2);
+            Assert.DoesNotContain("  Aerodynamic", Lines);
             Phone.Back();
         }
 

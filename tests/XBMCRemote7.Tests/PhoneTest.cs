@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using Newtonsoft.Json.Linq;
 using PhoneHost;
 using XbmcStandIn;
 using XBMCRemote7.Utilities;
@@ -15,7 +16,7 @@ namespace XBMCRemote7.Tests
     {
         public static readonly string LibraryPath = FindLibrary();
 
-        protected readonly XbmcServer Xbmc;
+        protected XbmcServer Xbmc;
         protected readonly Phone Phone = new Phone(TimeSpan.FromMilliseconds(300));
         private readonly List<string> _okTo = new List<string>();
 
@@ -49,6 +50,23 @@ namespace XBMCRemote7.Tests
                 directory = directory.Parent;
             }
             return Path.Combine(directory.FullName, "stubs", "XbmcServer", "library.json");
+        }
+
+        // the stand-in answers from the sample library so changed, beside its images and broken.png, which is no image
+        protected void UseLibrary(Action<JObject> change)
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            foreach (var image in Directory.GetFiles(Path.GetDirectoryName(LibraryPath), "*.png"))
+            {
+                File.Copy(image, Path.Combine(folder, Path.GetFileName(image)));
+            }
+            File.WriteAllText(Path.Combine(folder, "broken.png"), "not an image");
+            var library = JObject.Parse(File.ReadAllText(LibraryPath));
+            change(library);
+            File.WriteAllText(Path.Combine(folder, "library.json"), library.ToString());
+            Xbmc.Dispose();
+            Xbmc = new XbmcServer(Path.Combine(folder, "library.json"));
+            Xbmc.Start(0);
         }
 
         protected void OkTo(params string[] texts)

@@ -1,5 +1,6 @@
 using System.IO.IsolatedStorage;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using XBMCRemote7.Performance.Cache;
 using XBMCRemote7.Utilities;
 using Xunit;
@@ -12,6 +13,15 @@ namespace XBMCRemote7.Tests
         [Fact]
         public void SelectingAMovieShowsItsDetailsAndCachedPoster()
         {
+            // a second movie named Alien, whose poster is no image
+            UseLibrary(library =>
+            {
+                var alien = (JObject)library["movies"][2].DeepClone();
+                alien["movieid"] = 6;
+                alien["year"] = 2099;
+                alien["thumbnail"] = "special://masterprofile/Thumbnails/Video/broken.png";
+                ((JArray)library["movies"]).Add(alien);
+            });
             StartConnected();
             Phone.Tap("movies");
             Phone.Select("LongListSelectorMovies", "Alien");
@@ -19,6 +29,14 @@ namespace XBMCRemote7.Tests
             Assert.Equal("/Views/Movies/MovieView.xaml?start=2&end=3&label=Alien", Address);
             Assert.Equal(new[] { "Alien", "[image 140x200]", "Horror", "1979", "117", "8.5", "Ridley Scott" }, Lines.Skip(2).Take(7));
             Assert.StartsWith("The crew of a commercial spacecraft", Lines.Last());
+
+            // the other Alien opens once, and without the poster that could not be cached
+            Phone.Back();
+            Phone.Select("LongListSelectorMovies", "3");
+            Assert.Equal("/Views/Movies/MovieView.xaml?start=3&end=4&label=Alien", Address);
+            Assert.Equal(new[] { "Alien", "Horror", "2099" }, Lines.Skip(2).Take(3));
+            Phone.Back();
+            Assert.Equal("/Views/Movies/MovieBrowserByName.xaml", Address);
         }
 
         [Fact]

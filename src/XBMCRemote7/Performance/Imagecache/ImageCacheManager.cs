@@ -250,6 +250,15 @@ namespace XBMCRemote7.Performance.Cache
                                                                                   image.SaveJpeg(fs, workItem.DesiredWidth,workItem.DesiredHeight, 0, 90);
                                                                               }
                                                                           }
+
+                                                                          //Add this file to the lookup table once it is written
+                                                                          lock (CacheMutex)
+                                                                          {
+                                                                              //Add to the cache lookup table
+                                                                              _imageCache.Add(workItem.ImageUri, guidForImageFileName);
+                                                                          }
+                                                                          //Save cache back to disk
+                                                                          SaveCacheToDisk();
                                                                       }
                                                                       catch (Exception)
                                                                       {
@@ -260,15 +269,6 @@ namespace XBMCRemote7.Performance.Cache
                                                                           memoryStream.Dispose();
                                                                       }
                                                                   });
-
-                    //Add this file to the lookup table
-                    lock (CacheMutex)
-                    {
-                        //Add to the cache lookup table
-                        _imageCache.Add(workItem.ImageUri, guidForImageFileName);
-                    }
-                    //Save cache back to disk
-                    SaveCacheToDisk();
                 }
             }
             catch (Exception)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -104,7 +105,7 @@ namespace XBMCRemote7.Views.Control
             if(playlist != null)
             {
                 //Updates 2 Separate Panes
-                PlaylistItem currentPlaylistItem = playlist.PlaylistItems[playlist.CurrentIndex];
+                PlaylistItem currentPlaylistItem = playlist.PlaylistItems.ElementAtOrDefault(playlist.CurrentIndex);
                 
                 this.Dispatcher.BeginInvoke(() =>
                  {

@@ -92,13 +92,13 @@ namespace XBMCRemote7.Views.Movies
                     var selectedMovie = LongListSelectorMovies.SelectedItem as Movie;
                     foreach (var movie in _allMovies)
                     {
-                        if (selectedMovie != null && string.Equals(movie.Label, selectedMovie.Label))
+                        if (selectedMovie != null && movie.Id == selectedMovie.Id)
                         {
                             var start = _allMovies.IndexOf(movie);
                             var end = start + 1;
 
                             NavigationService.Navigate(
-                                new Uri(string.Format(@"/Views/Movies/MovieView.xaml?start={0}&end={1}&label={2}", start, end, movie.Label),
+                                new Uri(string.Format(@"/Views/Movies/MovieView.xaml?start={0}&end={1}&label={2}", start, end, Uri.EscapeDataString(movie.Label)),
                                             UriKind.Relative));
                         }
                     }

@@ -73,7 +73,7 @@ namespace XBMCRemote7.Views.Music
                 var artist = LongListSelectorArtists.SelectedItem as Artist;
                 if (artist != null)
                 {
-                    NavigationService.Navigate(new Uri(string.Format("/Views/Music/MusicView.xaml?artistId={0}&artistLabel={1}", artist.Id, artist.Label),
+                    NavigationService.Navigate(new Uri(string.Format("/Views/Music/MusicView.xaml?artistId={0}&artistLabel={1}", artist.Id, Uri.EscapeDataString(artist.Label)),
                         UriKind.Relative));
                 }
             }

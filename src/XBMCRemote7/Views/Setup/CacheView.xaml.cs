@@ -40,6 +40,13 @@ namespace XBMCRemote7.Views.Setup
             PerformanceUtils.ToggleProgressBar(ProgressBarLoadingAsync);
             CurrentXbmc.XboxMediaCenter.Ping(PingCallback);
         }
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+
+            //Caching starts again when the page is navigated to
+            ImageCacheManager.QueueDepthChangedEvent -= ImageCacheCacheDepthChanged;
+        }
         public void PingCallback(PingResponse pingResponse, object userState)
         {
             Dispatcher.BeginInvoke(() =>
@@ -52,6 +59,7 @@ namespace XBMCRemote7.Views.Setup
                     MessageBox.Show("We're now going to cache all thumbnails from your Xbox Media Center library. This may take a few minutes.");
                     //Display the alert to start caching images, grab the cache depth value and display it. If this gets to zero we'll notify the user and take them home. Nice.
 
+                    _numberOfItemsToCache = 0;
                     ImageCacheManager.QueueDepthChangedEvent += ImageCacheCacheDepthChanged;
                     //Get all movies then tv shows and cache their images at 140x200
                     CurrentXbmc.XboxMediaCenter.VideoLibrary.GetMovies(null, null, GetMoviesCallback);
@@ -66,6 +74,11 @@ namespace XBMCRemote7.Views.Setup
         //Called whenever the cache queue depth changes
         private void ImageCacheCacheDepthChanged(int cacheDepth)
         {
+            //Stop listening at the first empty queue so that the completion runs once
+            if (cacheDepth <= 0)
+            {
+                ImageCacheManager.QueueDepthChangedEvent -= ImageCacheCacheDepthChanged;
+            }
             Dispatcher.BeginInvoke(()=>
                                        {
                                            TextBlockCacheDepth.Text = cacheDepth.ToString();
@@ -106,6 +119,8 @@ namespace XBMCRemote7.Views.Setup
         }
         private void GetMoviesCallback(List<XBMCJsonRpcAsync.Media.Movie> movies, object userstate)
         {
+            //No list when the request failed: cache none
+            movies = movies ?? new List<XBMCJsonRpcAsync.Media.Movie>();
             //For each movie, get the thumbnail url and cache it
             foreach (var movie in movies)
             {
@@ -115,12 +130,14 @@ namespace XBMCRemote7.Views.Setup
                 }
             }
 
-            _numberOfItemsToCache += movies.Count;
+            _numberOfItemsToCache += movies.Count(movie => !string.IsNullOrEmpty(movie.Thumbnail));
 
             CurrentXbmc.XboxMediaCenter.VideoLibrary.GetTvShows(null, null, GetTvShowsCallback);
         }
         private void GetTvShowsCallback(List<XBMCJsonRpcAsync.Media.TvShow> tvShows, object userstate)
         {
+            //No list when the request failed: cache none
+            tvShows = tvShows ?? new List<XBMCJsonRpcAsync.Media.TvShow>();
             //For each tv show, get the thumbnail url and cache it
             foreach (var tvShow in tvShows)
             {
@@ -130,7 +147,7 @@ namespace XBMCRemote7.Views.Setup
                 }
             }
 
-            _numberOfItemsToCache += tvShows.Count;
+            _numberOfItemsToCache += tvShows.Count(tvShow => !string.IsNullOrEmpty(tvShow.Thumbnail));
 
             if (_numberOfItemsToCache <= 0)
             {
