@@ -8,8 +8,8 @@ namespace XBMCRemote7.LongListHelpers
 
         public MediaItemsByLabel(IEnumerable<T> allMediaItems)
         {
-            var allMovieList = new List<T>(allMediaItems);
-            allMovieList.Sort(XBMCJsonRpcAsync.Media.MediaItem.CompareByLabel);
+            var sortedMediaItems = new List<T>(allMediaItems);
+            sortedMediaItems.Sort(XBMCJsonRpcAsync.Media.MediaItem.CompareByLabel);
             var groupDictionary = new Dictionary<string, MediaItemsInGroup<T>>();
 
             MediaItemsInGroup<T> itemsInGroup;
@@ -20,9 +20,9 @@ namespace XBMCRemote7.LongListHelpers
                 groupDictionary[groupChar.ToString()] = itemsInGroup;
             }
 
-            foreach (var movie in allMovieList)
+            foreach (var mediaItem in sortedMediaItems)
             {
-                groupDictionary[XBMCJsonRpcAsync.Media.MediaItem.GetLabelKey(movie)].Add(movie);
+                groupDictionary[XBMCJsonRpcAsync.Media.MediaItem.GetLabelKey(mediaItem)].Add(mediaItem);
             }
         }
 

@@ -10,17 +10,17 @@ namespace XBMCRemote7.Utilities
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var Image = (string)value;
-            if (string.IsNullOrEmpty(Image))
+            var image = (string)value;
+            if (string.IsNullOrEmpty(image))
             {
                 //this does not need to be cached
                 return null;
             }
-            string[] p = ((string)parameter).Split(new[] { ',' });
-            var myWidth = System.Convert.ToInt32(p[0]);
-            var myHeight = System.Convert.ToInt32(p[1]);
-            var uri = XbmcUtilities.MakeXbmcImageUri(CurrentXbmc.XboxMediaCenter.IpAddress, CurrentXbmc.XboxMediaCenter.Port, Image);
-            return ImageCacheManager.GetImage(uri, myWidth, myHeight); ;
+            string[] size = ((string)parameter).Split(new[] { ',' });
+            var width = System.Convert.ToInt32(size[0]);
+            var height = System.Convert.ToInt32(size[1]);
+            var uri = XbmcUtilities.MakeXbmcImageUri(CurrentXbmc.XboxMediaCenter.IpAddress, CurrentXbmc.XboxMediaCenter.Port, image);
+            return ImageCacheManager.GetImage(uri, width, height);
 
         }
 

@@ -87,7 +87,7 @@ namespace XBMCRemote7.Performance.Cache
             }
         }
         
-        public static void ClearCache(CachedCleared cacheClearedCallback)
+        public static void ClearCache(CacheCleared cacheClearedCallback)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
@@ -290,6 +290,6 @@ namespace XBMCRemote7.Performance.Cache
         }
 
         //Delegates
-        public delegate void CachedCleared();
+        public delegate void CacheCleared();
     }
 }

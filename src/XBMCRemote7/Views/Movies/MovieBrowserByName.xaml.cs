@@ -112,7 +112,7 @@ namespace XBMCRemote7.Views.Movies
 
         #region Play Click Events
 
-        private void GirdMovieThumbnailMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void GridMovieThumbnailMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             _blockSelectionChanged = true;
 

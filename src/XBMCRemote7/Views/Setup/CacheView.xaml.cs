@@ -86,10 +86,10 @@ namespace XBMCRemote7.Views.Setup
                                            {
                                                //All done. Mark this connection as synced
                                                List<XbmcConnection> xbmcConnections = PersistentDataStorage.GetXbmcConnections();
-                                               var connection = from connections in xbmcConnections
-                                                                where connections.IpAddress == CurrentXbmc.XboxMediaCenter.IpAddress
-                                                                select connections;
-                                               foreach (var xbmcConnection in connection)
+                                               var matchingConnections = from connection in xbmcConnections
+                                                                where connection.IpAddress == CurrentXbmc.XboxMediaCenter.IpAddress
+                                                                select connection;
+                                               foreach (var xbmcConnection in matchingConnections)
                                                {
                                                    xbmcConnection.FirstTimeCacheComplete = true;
                                                    PersistentDataStorage.SaveFile(xbmcConnections, "connections.dat");

@@ -130,11 +130,11 @@ namespace XBMCRemote7.Views.Television
             _blockSelectionChanged = false;
         }
 
-        private void ImagePlayEpisodeMouseLeftButtonDown(object sender1, System.Windows.Input.MouseButtonEventArgs e)
+        private void ImagePlayEpisodeMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             _blockSelectionChanged = true;
-            var sender = sender1 as Image;
-            var episode = sender.DataContext as Episode;
+            var image = sender as Image;
+            var episode = image.DataContext as Episode;
             var season = ListBoxSeasons.SelectedItem as Season;
             if ( episode != null && season != null )
             {

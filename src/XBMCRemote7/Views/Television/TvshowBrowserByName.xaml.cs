@@ -71,11 +71,11 @@ namespace XBMCRemote7.Views.Television
             if (LongListSelectorTvShows.SelectedItem as TvShow != null)
             {
                 var tvshow = LongListSelectorTvShows.SelectedItem as TvShow;
-                var arrowLabel = tvshow.Label == null ? null : Uri.EscapeDataString(tvshow.Label);
+                var tvShowLabel = tvshow.Label == null ? null : Uri.EscapeDataString(tvshow.Label);
                 var id = tvshow.Id;
                 var fanart = tvshow.Fanart;
 
-                NavigationService.Navigate(new Uri(string.Format("/Views/Television/TvShowView.xaml?tvShowId={0}&tvShowFanart={1}&tvShowLabel={2}", id, fanart, arrowLabel), UriKind.Relative));
+                NavigationService.Navigate(new Uri(string.Format("/Views/Television/TvShowView.xaml?tvShowId={0}&tvShowFanart={1}&tvShowLabel={2}", id, fanart, tvShowLabel), UriKind.Relative));
             }
             // Reset selected item to null (no selection)
             LongListSelectorTvShows.SelectedItem = null;
