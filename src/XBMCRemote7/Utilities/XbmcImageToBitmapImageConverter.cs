@@ -1,12 +1,11 @@
 using System;
 using System.Windows.Data;
-using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
 using XBMCJsonRpcAsync.Utilities;
 using XBMCRemote7.Performance.Cache;
 
 namespace XBMCRemote7.Utilities
 {
-  public class XbmcImageToBitmapImageConverter : IValueConverter
+    public class XbmcImageToBitmapImageConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

@@ -5,17 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using System.Windows;
+using System.Windows.Media.Imaging;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using XBMCJsonRpcAsync.Communication;
 using XBMCJsonRpcAsync.Data;
 using XBMCRemote7.Utilities;
-using SystemColor = System.Windows.Media.Color;
-using SystemColors = System.Windows.Media.Colors;
-using SystemImageBrush = System.Windows.Media.ImageBrush;
-using SystemSolidColorBrush = System.Windows.Media.SolidColorBrush;
-using SystemVisibility = System.Windows.Visibility;
-using SystemImage = System.Windows.Media.Imaging.BitmapImage;
 
 namespace XBMCRemote7.Views
 {
@@ -32,17 +27,17 @@ namespace XBMCRemote7.Views
             // alter to the current theme to get the correct images to draw properly.
             if (ThemeUtils.GetCurrentTheme() == Theme.Dark)
             {
-                ImageMovies.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/Movies_Black.png", UriKind.Relative));
-                ImageMusic.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/Music_Black.png", UriKind.Relative));
-                ImageTelevision.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/TV_Black.png", UriKind.Relative));
-                ImageRemote.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/Remote_Black.png", UriKind.Relative));
+                ImageMovies.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/Movies_Black.png", UriKind.Relative));
+                ImageMusic.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/Music_Black.png", UriKind.Relative));
+                ImageTelevision.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/TV_Black.png", UriKind.Relative));
+                ImageRemote.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/Remote_Black.png", UriKind.Relative));
             }
             else
             {
-                ImageMovies.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/Movies_White.png", UriKind.Relative));
-                ImageMusic.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/Music_White.png", UriKind.Relative));
-                ImageTelevision.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/TV_White.png", UriKind.Relative));
-                ImageRemote.Source = new SystemImage(new Uri(@"/XBMCRemote7;component/Images/Remote_White.png", UriKind.Relative));
+                ImageMovies.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/Movies_White.png", UriKind.Relative));
+                ImageMusic.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/Music_White.png", UriKind.Relative));
+                ImageTelevision.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/TV_White.png", UriKind.Relative));
+                ImageRemote.Source = new BitmapImage(new Uri(@"/XBMCRemote7;component/Images/Remote_White.png", UriKind.Relative));
             }
         }
 

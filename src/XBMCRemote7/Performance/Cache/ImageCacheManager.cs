@@ -221,8 +221,7 @@ namespace XBMCRemote7.Performance.Cache
             {
                 if (httpStatusCode == 200)
                 {
-                    Guid guid = Guid.NewGuid();
-                    var guidForImageFileName = guid.ToString();
+                    var guidForImageFileName = Guid.NewGuid().ToString();
                     //Get the writeablebitmap from the response bytes using the bitmap image
                     var memoryStream = new MemoryStream(responseBytes);
 

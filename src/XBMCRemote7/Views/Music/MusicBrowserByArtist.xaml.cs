@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -11,7 +12,6 @@ using XBMCJsonRpcAsync.Data;
 using XBMCJsonRpcAsync.Media;
 using XBMCRemote7.LongListHelpers;
 using XBMCRemote7.Utilities;
-using Theme = XBMCRemote7.Utilities.Theme;
 
 namespace XBMCRemote7.Views.Music
 {
@@ -28,11 +28,11 @@ namespace XBMCRemote7.Views.Music
             // alter to the current theme to get the correct images to draw properly.
             if (ThemeUtils.GetCurrentTheme() == Theme.Dark)
             {
-                ImageMusic.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("/XBMCRemote7;component/Images/Music_Black.png", System.UriKind.Relative));
+                ImageMusic.Source = new BitmapImage(new Uri("/XBMCRemote7;component/Images/Music_Black.png", UriKind.Relative));
             }
             else
             {
-                ImageMusic.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("/XBMCRemote7;component/Images/Music_White.png", System.UriKind.Relative));
+                ImageMusic.Source = new BitmapImage(new Uri("/XBMCRemote7;component/Images/Music_White.png", UriKind.Relative));
             }
         }
         protected override void OnNavigatedTo(NavigationEventArgs e)

@@ -72,10 +72,8 @@ namespace XBMCRemote7.Views.Television
             {
                 var tvshow = LongListSelectorTvShows.SelectedItem as TvShow;
                 var tvShowLabel = tvshow.Label == null ? null : Uri.EscapeDataString(tvshow.Label);
-                var id = tvshow.Id;
-                var fanart = tvshow.Fanart;
 
-                NavigationService.Navigate(new Uri(string.Format("/Views/Television/TvShowView.xaml?tvShowId={0}&tvShowFanart={1}&tvShowLabel={2}", id, fanart, tvShowLabel), UriKind.Relative));
+                NavigationService.Navigate(new Uri(string.Format("/Views/Television/TvShowView.xaml?tvShowId={0}&tvShowFanart={1}&tvShowLabel={2}", tvshow.Id, tvshow.Fanart, tvShowLabel), UriKind.Relative));
             }
             // Reset selected item to null (no selection)
             LongListSelectorTvShows.SelectedItem = null;
