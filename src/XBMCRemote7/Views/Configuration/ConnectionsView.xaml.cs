@@ -74,7 +74,7 @@ namespace XBMCRemote7.Views.Configuration
                     if (MessageBox.Show(string.Format("Are you sure you want to delete Xbox Media Center {0}?",xbmcConnection.Name), "Delete Connection", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
                         XbmcConnections.Remove( xbmcConnection );
-                        PersistentDataStorage.SaveFile<List<XbmcConnection>>( XbmcConnections, "connections.dat" );
+                        PersistentDataStorage.SaveFile<List<XbmcConnection>>( XbmcConnections, PersistentDataStorage.ConnectionsFileName );
                         RefreshConnectionsFromFile();
                     }
                 }
@@ -123,7 +123,7 @@ namespace XBMCRemote7.Views.Configuration
                         foreach ( XbmcConnection xbmcConnection in XbmcConnections.Where( xbmcConnection => string.Equals(selectedConnection.IpAddress, xbmcConnection.IpAddress) ) )
                         {
                             xbmcConnection.FirstTimeCacheComplete = false;
-                            PersistentDataStorage.SaveFile<List<XbmcConnection>>( XbmcConnections, "connections.dat" );
+                            PersistentDataStorage.SaveFile<List<XbmcConnection>>( XbmcConnections, PersistentDataStorage.ConnectionsFileName );
                         }
 
                         CurrentXbmc.XboxMediaCenter = new XboxMediaCenter(selectedConnection.IpAddress, selectedConnection.Port, selectedConnection.Username, selectedConnection.Password);

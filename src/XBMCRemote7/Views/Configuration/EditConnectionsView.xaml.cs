@@ -73,7 +73,7 @@ namespace XBMCRemote7.Views.Configuration
                 }
 
                 _xbmcConnectionToAddOrEdit.FirstTimeCacheComplete = false;
-                PersistentDataStorage.SaveFile(_allConnections, "connections.dat");
+                PersistentDataStorage.SaveFile(_allConnections, PersistentDataStorage.ConnectionsFileName);
 
                 CurrentXbmc.XboxMediaCenter = new XboxMediaCenter(_xbmcConnectionToAddOrEdit.IpAddress, _xbmcConnectionToAddOrEdit.Port, _xbmcConnectionToAddOrEdit.Username, _xbmcConnectionToAddOrEdit.Password);
                 NavigationService.Navigate(new Uri("/Views/Setup/CacheView.xaml", UriKind.Relative));

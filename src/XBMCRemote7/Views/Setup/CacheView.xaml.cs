@@ -92,7 +92,7 @@ namespace XBMCRemote7.Views.Setup
                                                foreach (var xbmcConnection in matchingConnections)
                                                {
                                                    xbmcConnection.FirstTimeCacheComplete = true;
-                                                   PersistentDataStorage.SaveFile(xbmcConnections, "connections.dat");
+                                                   PersistentDataStorage.SaveFile(xbmcConnections, PersistentDataStorage.ConnectionsFileName);
                                                }
 
                                                MessageBox.Show("Fantastic, all thumbnails have now been cached. Enjoy!");
