@@ -2,7 +2,7 @@ using System.Windows.Data;
 
 namespace XBMCRemote7.LongListHelpers
 {
-    public partial class ArtistGroupToBrushValueConverter : IValueConverter
+    public class ArtistGroupToBrushValueConverter : GroupToBrushValueConverter
     {
     }
 }

@@ -21,16 +21,4 @@ namespace XBMCRemote7.LongListHelpers
             return null;
         }
     }
-
-    public partial class MovieGroupToBrushValueConverter : GroupToBrushValueConverter
-    {
-    }
-
-    public partial class ArtistGroupToBrushValueConverter : GroupToBrushValueConverter
-    {
-    }
-
-    public partial class TvGroupToBrushValueConverter : GroupToBrushValueConverter
-    {
-    }
 }

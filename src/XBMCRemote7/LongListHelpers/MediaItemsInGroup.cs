@@ -20,8 +20,4 @@ namespace XBMCRemote7.LongListHelpers
 
 
     }
-    
-    public partial class TvGroupToBrushValueConverter : IValueConverter
-    {
-    }
 }

@@ -5,7 +5,7 @@ using XBMCRemote7.Utilities;
 
 namespace XBMCRemote7.LongListHelpers
 {
-    public partial class MovieGroupToBrushValueConverter : IValueConverter
+    public class MovieGroupToBrushValueConverter : GroupToBrushValueConverter
     {
     }
 }

@@ -1,0 +1,6 @@
+namespace XBMCRemote7.LongListHelpers
+{
+    public class TvGroupToBrushValueConverter : GroupToBrushValueConverter
+    {
+    }
+}
