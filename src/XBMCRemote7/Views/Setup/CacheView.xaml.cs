@@ -87,8 +87,8 @@ namespace XBMCRemote7.Views.Setup
                                                //All done. Mark this connection as synced
                                                List<XbmcConnection> xbmcConnections = PersistentDataStorage.GetXbmcConnections();
                                                var matchingConnections = from connection in xbmcConnections
-                                                                where connection.IpAddress == CurrentXbmc.XboxMediaCenter.IpAddress
-                                                                select connection;
+                                                                         where connection.IpAddress == CurrentXbmc.XboxMediaCenter.IpAddress
+                                                                         select connection;
                                                foreach (var xbmcConnection in matchingConnections)
                                                {
                                                    xbmcConnection.FirstTimeCacheComplete = true;
